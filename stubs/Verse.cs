@@ -242,9 +242,12 @@ namespace Verse
         // A clicked tab acts before the row is written, so the row shows the new selection.
         public static void DrawTabs(Rect baseRect, List<TabRecord> tabs)
         {
-            foreach (var tab in tabs.Where(tab => UI.Clicks.Remove(tab.label)))
+            foreach (var tab in tabs)
             {
-                tab.clickedAction();
+                if (UI.Clicks.Remove(tab.label))
+                {
+                    tab.clickedAction();
+                }
             }
             Console.WriteLine(string.Join(" ", tabs.Select(tab => tab.Selected ? $"<{tab.label}>" : $"({tab.label})")));
         }
