@@ -79,8 +79,7 @@ namespace DalmeRel.SettlementInventory
             Text.Font = GameFont.Medium;
             Text.Anchor = TextAnchor.MiddleCenter;
             
-            const string titleContent = "BuyableItemsTitle";
-            Widgets.Label(titleRect, titleContent.Translate());
+            Widgets.Label(titleRect, "BuyableItemsTitle".Translate());
 
             Text.Font = GameFont.Small;
             Text.Anchor = TextAnchor.MiddleCenter;
@@ -157,9 +156,9 @@ namespace DalmeRel.SettlementInventory
                                 Widgets.DefLabelWithIcon(new Rect(0f, p, viewPortRect.width, LabelHeight), _categoryItems[i]);
                             }
 
-                            // The step must equal LabelHeight so the rows exactly fill the
+                            // Each row steps by LabelHeight, so the rows exactly fill the
                             // totalHeight given to the viewport.
-                            p += 24f;
+                            p += LabelHeight;
                         }
 
                         Widgets.EndScrollView();
@@ -206,7 +205,7 @@ namespace DalmeRel.SettlementInventory
         private void DoBottomButtons(Rect rect)
         {
             // The button is centred horizontally, with its top 55 pixels above the group's bottom.
-            var windowRect = new Rect(((float) rect.width / 2) - (BottomButtonSize.x / 2), rect.height - 55f, BottomButtonSize.x, 
+            var windowRect = new Rect((rect.width / 2) - (BottomButtonSize.x / 2), rect.height - 55f, BottomButtonSize.x, 
                 BottomButtonSize.y);
             if (Widgets.ButtonText(windowRect, "CloseButton".Translate()))
             {
@@ -216,8 +215,7 @@ namespace DalmeRel.SettlementInventory
         
         private void CalculateTabs()
         {
-            var allDefsListForReading = DefDatabase<ThingCategoryDef>.AllDefsListForReading;
-            foreach (var category in allDefsListForReading)
+            foreach (var category in DefDatabase<ThingCategoryDef>.AllDefsListForReading)
             {
                 // Only direct children of Root become tabs. Animals are left out, since the final
                 // pawn tab lists pawn goods, and so is any category that no trader kind will ever
@@ -261,16 +259,14 @@ namespace DalmeRel.SettlementInventory
         /// </summary>
         private bool AnyTraderWillEverTrade(ThingCategoryDef thingCategory)
         {
-            var allDefsListForReading = DefDatabase<ThingDef>.AllDefsListForReading;
-            foreach (var thingDef in allDefsListForReading)
+            foreach (var thingDef in DefDatabase<ThingDef>.AllDefsListForReading)
             {
                 if (!thingDef.IsWithinCategory(thingCategory))
                 {
                     continue;
                 }
                 
-                var traderKindDefs = DefDatabase<TraderKindDef>.AllDefsListForReading;
-                foreach (var traderKindDef in traderKindDefs)
+                foreach (var traderKindDef in DefDatabase<TraderKindDef>.AllDefsListForReading)
                 {
                     if (traderKindDef.WillTrade(thingDef))
                     {
