@@ -123,10 +123,10 @@ namespace DalmeRel.SettlementInventory
             
             DoBottomButtons(groupRect);
 
-            var checkRect = groupRect;
+            var listRect = groupRect;
             // Reserves 65 pixels (24 + 25 + 16) at the bottom, so the list ends above the close
             // button, which spans 55 to 15 pixels above the group's bottom.
-            checkRect.yMax -= LabelHeight + 25f + 16f;
+            listRect.yMax -= LabelHeight + 25f + 16f;
 
             if (CanShowInventory)
             {
@@ -136,29 +136,29 @@ namespace DalmeRel.SettlementInventory
                     case > 0:
                     {
                         var totalHeight = count * LabelHeight;
-                        var p = 0f;
+                        var rowY = 0f;
                         // The content is narrowed by 16 pixels to leave room for the vertical
                         // scrollbar.
-                        var viewPortRect = new Rect(0f, 0f, checkRect.width - 16f, totalHeight);
-                        Widgets.BeginScrollView(checkRect, ref _scrollPosition, viewPortRect);
+                        var viewPortRect = new Rect(0f, 0f, listRect.width - 16f, totalHeight);
+                        Widgets.BeginScrollView(listRect, ref _scrollPosition, viewPortRect);
 
-                        // Only rows that overlap the visible area are drawn: p must be more than
+                        // Only rows that overlap the visible area are drawn: rowY must be more than
                         // one row above the scroll offset's top and less than its bottom edge.
                         // With scroll 100 and a 400-pixel view, the bounds are 76 and 500, so the
                         // rows at 96 through 480 are drawn.
-                        var visibleHeightHalved = _scrollPosition.y - LabelHeight;
-                        var num = _scrollPosition.y + checkRect.height;
+                        var visibleTop = _scrollPosition.y - LabelHeight;
+                        var visibleBottom = _scrollPosition.y + listRect.height;
 
                         for (var i = 0; i < count; i++)
                         {
-                            if (p > visibleHeightHalved && p < num)
+                            if (rowY > visibleTop && rowY < visibleBottom)
                             {
-                                Widgets.DefLabelWithIcon(new Rect(0f, p, viewPortRect.width, LabelHeight), _categoryItems[i]);
+                                Widgets.DefLabelWithIcon(new Rect(0f, rowY, viewPortRect.width, LabelHeight), _categoryItems[i]);
                             }
 
                             // Each row steps by LabelHeight, so the rows exactly fill the
                             // totalHeight given to the viewport.
-                            p += LabelHeight;
+                            rowY += LabelHeight;
                         }
 
                         Widgets.EndScrollView();
@@ -167,14 +167,14 @@ namespace DalmeRel.SettlementInventory
                     default:
                         // When the tab has no matching goods, a "none" label is drawn at the top
                         // instead of a scroll view.
-                        Widgets.NoneLabel(0f, checkRect.width);
+                        Widgets.NoneLabel(0f, listRect.width);
                         break;
                 }
             }
             else
             {
                 Text.Font = GameFont.Medium;
-                var noShowRect = new Rect(0f, 0f, checkRect.width - 16f, 3 * LabelHeight);
+                var noShowRect = new Rect(0f, 0f, listRect.width - 16f, 3 * LabelHeight);
                 Text.Anchor = TextAnchor.MiddleCenter;
                 // A header line is followed by one line per unmet requirement, stacked downward by
                 // tempHeight.
@@ -205,9 +205,9 @@ namespace DalmeRel.SettlementInventory
         private void DoBottomButtons(Rect rect)
         {
             // The button is centred horizontally, with its top 55 pixels above the group's bottom.
-            var windowRect = new Rect((rect.width / 2) - (BottomButtonSize.x / 2), rect.height - 55f, BottomButtonSize.x, 
+            var closeButtonRect = new Rect((rect.width / 2) - (BottomButtonSize.x / 2), rect.height - 55f, BottomButtonSize.x, 
                 BottomButtonSize.y);
-            if (Widgets.ButtonText(windowRect, "CloseButton".Translate()))
+            if (Widgets.ButtonText(closeButtonRect, "CloseButton".Translate()))
             {
                 Close();
             }

@@ -23,7 +23,7 @@ namespace DalmeRel.SettlementInventory
                 return;
             }
 
-            var command_Action = new Command_Action
+            var command = new Command_Action
             {
                 defaultLabel = "CommandShowBuyableItems".Translate(),
                 defaultDesc = "CommandShowBuyableItemsDesc".Translate(),
@@ -32,7 +32,7 @@ namespace DalmeRel.SettlementInventory
             };
             // Copying the original sequence into a list runs it now and places the new command
             // after every existing gizmo.
-            __result = new List<Gizmo>(__result) { command_Action };
+            __result = new List<Gizmo>(__result) { command };
         }
     }
 }

@@ -25,13 +25,13 @@ namespace DalmeRel.SettlementInventory
 
         public override void DoSettingsWindowContents(Rect inRect)
         {
-            var listing_Standard = new Listing_Standard();
-            listing_Standard.Begin(inRect);
+            var listing = new Listing_Standard();
+            listing.Begin(inRect);
             // The checkboxes write by ref into the shared settings object, so any dialog opened
             // afterwards sees the change.
-            listing_Standard.CheckboxLabeled("RequireFirstVisit".Translate(), ref Settings.RequireFirstVisit);
-            listing_Standard.CheckboxLabeled("RequireCommsConsole".Translate(), ref Settings.RequireCommsConsole);
-            listing_Standard.End();
+            listing.CheckboxLabeled("RequireFirstVisit".Translate(), ref Settings.RequireFirstVisit);
+            listing.CheckboxLabeled("RequireCommsConsole".Translate(), ref Settings.RequireCommsConsole);
+            listing.End();
             base.DoSettingsWindowContents(inRect);
         }
 
